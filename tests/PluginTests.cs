@@ -19,7 +19,6 @@ public class PluginTests : IDisposable
         VFInput.inputing = false;
         UIRoot.instance.uiGame.buildMenu.currentCategory = 0;
         GameMain.localPlanet.loaded = true;
-        UnityEngine.Input.SetHeld();
         Console.SetOut(output);
         plugin = Host.Load<QuickSave.Plugin>();
     }
