@@ -82,14 +82,10 @@ public static class GameSave
         }
     }
 
-    public static GameDesc LoadGameDesc(string name)
-    {
-        var fields = Read(name);
-        return fields is null ? null : new GameDesc { isSandboxMode = bool.Parse(fields[2]), goalLevel = int.Parse(fields[3]) };
-    }
+    public static GameDesc LoadGameDesc(string name) => Read(name)?.desc;
 
     // Reads compressed and plain saves alike; null for a file that is not a save.
-    internal static string[] Read(string name)
+    internal static (long tick, GameDesc desc)? Read(string name)
     {
         try
         {
@@ -98,7 +94,9 @@ public static class GameSave
             file.Position = 0;
             using var reader = new StreamReader(compressed ? new GZipStream(file, CompressionMode.Decompress) : file);
             var fields = reader.ReadToEnd().Split(' ');
-            return fields.Length == 4 && fields[0] == "DSV" ? fields : null;
+            return fields.Length == 4 && fields[0] == "DSV"
+                ? (long.Parse(fields[1]), new GameDesc { isSandboxMode = bool.Parse(fields[2]), goalLevel = int.Parse(fields[3]) })
+                : null;
         }
         catch (Exception)
         {
@@ -114,7 +112,7 @@ public static class DSPGame
 
     public static void StartGame(string name)
     {
-        GameMain.gameTick = long.Parse(GameSave.Read(name)[1]);
+        GameMain.gameTick = GameSave.Read(name).Value.tick;
         Console.WriteLine($"Loaded {name} at tick {GameMain.gameTick}");
     }
 
