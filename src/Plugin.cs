@@ -104,6 +104,7 @@ namespace QuickSave
             {
                 return GameSave.SaveCurrentGame(name);
             }
+            bool useCompressSave = (bool)_useCompressSave.GetValue(null);
             _useCompressSave.SetValue(null, true);
             _useCommonSaveCompressionType.Invoke(null, null); // CompressSave picks the method per save, so re-select
             try
@@ -112,9 +113,8 @@ namespace QuickSave
             }
             finally
             {
-                // This runs even if saving throws, and it always leaves UseCompressSave false
-                // afterwards, whatever its value was before.
-                _useCompressSave.SetValue(null, false);
+                // This runs even if saving throws, and restores UseCompressSave to its value before.
+                _useCompressSave.SetValue(null, useCompressSave);
             }
         }
 

@@ -112,6 +112,10 @@ public class PluginTests : IDisposable
         Assert.False(PatchSave.UseCompressSave);
         Press(F9);
         Assert.Contains("Loaded quicksave_1", Output);
+        PatchSave.UseCompressSave = true;
+        Press(F5);
+        Assert.True(PatchSave.UseCompressSave);
+        PatchSave.UseCompressSave = false;
         PatchSave.EnableCompress = false;
         File.Delete(Slot(1));
         Press(F5);
